@@ -59,15 +59,16 @@ public class Engine
 	static void Header(BinaryWriter w, int size)
 	{
 		w.Write("RIFF"u8);
-		w.Write(36 + size);
+		w.Write(38 + size);
 		w.Write("WAVEfmt "u8);
-		w.Write(16);
+		w.Write(18);
 		w.Write((short)3); // 32-bit float
 		w.Write((short)2);
 		w.Write(rate);
 		w.Write(rate * 8);
 		w.Write((short)8);
 		w.Write((short)32);
+		w.Write((short)0);
 		w.Write("data"u8);
 		w.Write(size);
 	}
@@ -81,6 +82,6 @@ public class Engine
 		string line;
 		while ((line = Console.ReadLine()) != null) Console.Write(engine.Act(line));
 		wav.Seek(0, SeekOrigin.Begin);
-		Header(wav, (int)wav.BaseStream.Length - 44);
+		Header(wav, (int)wav.BaseStream.Length - 46);
 	}
 }
