@@ -72,6 +72,7 @@ public class Defendor : MonoBehaviour
 	void GenerateBuffer()
 	{
 		writeIndex = 0;
+		cycles = 0;
 
 		byte timeLow = defaultTimeLow;
 		byte timeHighOriginal = 0xFC;

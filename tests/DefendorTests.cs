@@ -52,7 +52,7 @@ public class DefendorTests
 	{
 		string screen = engine.Act("time low=48");
 		Assert.Contains("time low 48 30", screen);
-		Assert.Contains("Generated 2834289 samples", screen);
+		Assert.Contains("Generated 2834232 samples", screen);
 	}
 
 	[Fact]
@@ -73,6 +73,7 @@ public class DefendorTests
 		engine.Act("cpu divider=40");
 		string screen = engine.Act("reset");
 		Assert.All(defaults, value => Assert.Contains(value, screen));
+		Assert.Contains("Generated 2364982 samples", screen);
 	}
 
 	[Fact]
