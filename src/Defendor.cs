@@ -7,6 +7,7 @@ public class Defendor : MonoBehaviour
 
 	public float bufIndex;
 	byte[] buf;
+	byte[] nextBuf;
 	int writeIndex;
 
 	int cycles;
@@ -71,6 +72,8 @@ public class Defendor : MonoBehaviour
 
 	void GenerateBuffer()
 	{
+		// Written apart and swapped in whole, as the audio thread may be reading buf meanwhile
+		nextBuf = new byte[maxLength];
 		writeIndex = 0;
 		cycles = 0;
 
@@ -187,8 +190,9 @@ public class Defendor : MonoBehaviour
 
 		while(writeIndex < maxLength)
 		{
-			buf[writeIndex++] = 0;
+			nextBuf[writeIndex++] = 0;
 		}
+		buf = nextBuf;
 		
 	}
 
@@ -209,7 +213,7 @@ public class Defendor : MonoBehaviour
 	{
 		for(int i = 0; i < cycles; i++)
 		{
-			if(writeIndex < maxLength) buf[writeIndex++] = b;
+			if(writeIndex < maxLength) nextBuf[writeIndex++] = b;
 		}
 		cycles = 0;
 	}
@@ -265,8 +269,8 @@ public class Defendor : MonoBehaviour
 		volume = GUILayout.HorizontalSlider (volume, 0.0f, 1.0f);
 		GUILayout.EndHorizontal ();
 
-		// Regenerates the whole buffer in OnGUI whenever a slider changes, while playback may keep
-		// reading it.
+		// Regenerates the whole buffer in OnGUI whenever a slider changes; playback reads the old one
+		// until the new one is done.
 		if(GUI.changed) GenerateBuffer();
 
 		GUILayout.Label(info);

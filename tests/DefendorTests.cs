@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 // Runs the script as the example does: Start, then OnGUI on typed actions, then its audio
@@ -50,9 +51,15 @@ public class DefendorTests
 	[Fact]
 	public void ASoundSliderRegeneratesTheBuffer()
 	{
+		FieldInfo buf = typeof(Defendor).GetField("buf", BindingFlags.Instance | BindingFlags.NonPublic);
+		byte[] playing = (byte[])buf.GetValue(engine.defendor);
+		byte[] before = (byte[])playing.Clone();
 		string screen = engine.Act("time low=48");
 		Assert.Contains("time low 48 30", screen);
 		Assert.Contains("Generated 2834232 samples", screen);
+		// The buffer being played is left whole while the new one is written
+		Assert.True(before.SequenceEqual(playing));
+		Assert.NotSame(playing, buf.GetValue(engine.defendor));
 	}
 
 	[Fact]
